@@ -167,6 +167,7 @@ public class AutomapperProfile : Profile
         CreateMap<MoneyMovement, MoneyMovementDto>().ReverseMap();
         CreateMap<Session, SessionDto>().ReverseMap();
         CreateMap<TransactionsSignature, TransactionsSignatureDto>().ReverseMap();
+        CreateMap<MovementsToDownload, MovementsToDownloadDto>().ReverseMap();
         CreateMap<StoreOrder, StoreOrderDto>().ReverseMap();
         CreateMap<StoreOrderDetail, StoreOrderDetailDto>().ReverseMap();
         CreateMap<BuyerPlan, BuyerPlanDto>().ReverseMap();

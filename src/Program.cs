@@ -92,11 +92,13 @@ class Program
         // before any service is built.
         if (connString == null) { throw new Exception("Cannot find database connection string 'LocalDatabase' in appsettings.json"); }
 
-        services.AddSqlServer<AppDbContext>(connString, options =>
+        (configuration["DatabaseProvider"] == "Sqlite"
+        ? services.AddSqlite<AppDbContext>(connString, null, options => options.AddInterceptors(new Stubs.SqlServerStandIn()))
+        : services.AddSqlServer<AppDbContext>(connString, options =>
         {
             // Commands may run for up to 300 seconds before timing out.
             options.CommandTimeout(300);
-        }).AddAutoMapper(System.Reflection.Assembly.GetExecutingAssembly())
+        })).AddAutoMapper(System.Reflection.Assembly.GetExecutingAssembly())
         .AddSingleton<IConfiguration>(configuration)
         .AddSingleton<SyncClient.SyncClient>()
         .AddLogging(loggingBuilder =>

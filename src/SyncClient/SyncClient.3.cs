@@ -3,7 +3,7 @@ using Dtos;
 using Entities.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SyncClient.Models;
+using Models;
 
 namespace SyncClient
 {
@@ -124,6 +124,7 @@ namespace SyncClient
             // Products and price lists come after all the lookup tables above, such as sizes,
             // colors, producers, VATs and the ten product attribute tables.
             await SyncProducts();
+            await SyncInProductImagesPOS();
             await SyncPriceLists();
             await SyncTileMenuCategory();
             await SyncTileMenuStyle();

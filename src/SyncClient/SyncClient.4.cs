@@ -11,7 +11,6 @@ using Models;
 using Microsoft.Extensions.Logging.Abstractions;
 using NLog.Extensions.Logging;
 using NLog;
-using Read.Configuration;
 using System.Text.Json;
 namespace SyncClient
 {
@@ -151,6 +150,33 @@ namespace SyncClient
                     // The table is marked last, so any exception above skips the marking.
                     await MarkTableAsUpdated("AlternativeAddresses".ToLower());
                 }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError($"Error with exception: {ex}");
+            }
+        }
+
+        private async Task SyncContactsAndFidelityCards()
+        {
+            try
+            {
+                string url = "Contacts";
+
+                DateTime lastUpdateTime = _context.Contacts.Max(x => x.ModifyTime) ?? new DateTime(1900, 1, 1);
+                url = string.Concat(url, "?", "lastUpdateTime=", Uri.EscapeDataString(lastUpdateTime.ToString("o")));
+
+                List<ContactDto> dtos = await GetBigDtos<ContactDto, Contact>(url);
+                CheckDtos(dtos, "Contacts");
+
+                // Cards are written before the contacts that refer to them.
+                List<FidelityCardDto> fidelityCardDtos = dtos.Where(x => x.FidelityCard != null).Select(x => x.FidelityCard).ToList();
+                foreach (var dto in dtos)
+                {
+                    dto.FidelityCard = null;
+                }
+                await UpsertDtos<FidelityCardDto, FidelityCard>("FidelityCards", x => { return new object[] { x.FidelityCardId }; }, false, fidelityCardDtos);
+                await UpsertDtos<ContactDto, Contact>("Contacts", x => { return new object[] { x.ContactId }; }, false, dtos);
             }
             catch (Exception ex)
             {

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Dtos;
 using Entities.Entities;
-using Entities.Factories;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;

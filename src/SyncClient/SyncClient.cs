@@ -4,7 +4,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.Extensions.Configuration;
 using System.Net.Http.Json;
-using SyncClient.Models;
+using Models;
 using Microsoft.Extensions.Logging;
 using Entities.Entities;
 using Microsoft.EntityFrameworkCore;
@@ -368,7 +368,7 @@ public partial class SyncClient
         try
         {
             List<TDto> dtos;
-            var maxDate = _context.Set<TEntity>().Max(x => x.ModifyTime);
+            var maxDate = _context.Set<TEntity>().Max(x => x.ModifyTime) ?? new DateTime(1900, 1, 1);
 
             int skip = 0;
             do
@@ -397,7 +397,7 @@ public partial class SyncClient
         try
         {
             List<TDto> dtos;
-            var maxDate = _context.Set<TEntity>().Max(x => x.LastUpdateTime);
+            var maxDate = _context.Set<TEntity>().Max(x => x.LastUpdateTime) ?? new DateTime(1900, 1, 1);
 
             int skip = 0;
             do

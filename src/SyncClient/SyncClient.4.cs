@@ -350,28 +350,28 @@ namespace SyncClient
 
         private async Task SyncTileMenuStyle()
         {
-            // The table is emptied and then fully reloaded, so it stays empty until the reload
+            // When HQ shows the table changed, it is emptied and then fully reloaded, so it stays empty until the reload
             // finishes.
-            await _context.TileMenuStyles.ExecuteDeleteAsync();
+            if (IsTableUpdated("TileMenuStyles".ToLower())) await _context.TileMenuStyles.ExecuteDeleteAsync();
             await SyncUpdatedTable<TileMenuStyleDto, TileMenuStyle>("TileMenuStyles", dto => new object[] { dto.TileMenuStyleId }, true);
 
         }
         private async Task SyncTileMenuCategory()
         {
-            await _context.TileMenuCategories.ExecuteDeleteAsync();
+            if (IsTableUpdated("TileMenuCategories".ToLower())) await _context.TileMenuCategories.ExecuteDeleteAsync();
             await SyncUpdatedTable<TileMenuCategoryDto, TileMenuCategory>("TileMenuCategories", dto => new object[] { dto.TileMenuCategoryId }, true);
 
         }
         private async Task SyncStoreClusterDetail()
         {
-            await _context.StoreClusterDetails.ExecuteDeleteAsync();
+            if (IsTableUpdated("StoreClusterDetails".ToLower())) await _context.StoreClusterDetails.ExecuteDeleteAsync();
             await SyncUpdatedTable < StoreClusterDetailDto, StoreClusterDetail>("StoreClusterDetails", dto => new object[] { dto.StoreClusterDetailId }, true);
 
         }
 
         private async Task SyncInDefaultCause()
         {
-              await _context.DefaultCauses.ExecuteDeleteAsync();
+              if (IsTableUpdated("DefaultCauses".ToLower())) await _context.DefaultCauses.ExecuteDeleteAsync();
             await SyncUpdatedTable<DefaultCauseDto, DefaultCause>("DefaultCauses", dto => new object[] { dto.DefaultCauseId }, true);
         }
         #endregion
@@ -380,20 +380,20 @@ namespace SyncClient
         {
             // Role-permission links are deleted before permissions and reloaded after them, so
             // links are always removed before, and written after, the permissions they belong to.
-            await _context.SecuritySystemRolePermissions.ExecuteDeleteAsync();
-            await _context.SecuritySystemPermissions.ExecuteDeleteAsync();
+            if (IsTableUpdated("SecuritySystemRole_Permissions".ToLower())) await _context.SecuritySystemRolePermissions.ExecuteDeleteAsync();
+            if (IsTableUpdated("SecuritySystemPermissions".ToLower())) await _context.SecuritySystemPermissions.ExecuteDeleteAsync();
             await SyncUpdatedTable<SecuritySystemPermissionDto, SecuritySystemPermission>("SecuritySystemPermissions", (dto) => new object[] { dto.Oid }, false);
             await SyncUpdatedTable<SecuritySystemRolePermissionDto, SecuritySystemRolePermission>("SecuritySystemRole_Permissions", (dto) => new object[] { dto.Oid }, false);
         }
         private async Task SyncSecuritySystemUserUsers_Store()
         {
-            await _context.SecuritySystemUserUsersStores.ExecuteDeleteAsync();
+            if (IsTableUpdated("SecuritySystemUserUsers_Stores".ToLower())) await _context.SecuritySystemUserUsersStores.ExecuteDeleteAsync();
             await SyncUpdatedTable<SecuritySystemUserUsersStoreDto, SecuritySystemUserUsersStore>("SecuritySystemUserUsers_Stores", (dto) => new object[] { dto.Oid }, false);
 
         }
         private async Task SyncSecuritySystemUserUsers_SecuritySystemRoleRoles()
         {
-            await _context.SecuritySystemUserUsersSecuritySystemRoleRoles.ExecuteDeleteAsync();
+            if (IsTableUpdated("SecuritySystemUserUsers_SecuritySystemRoleRoles".ToLower())) await _context.SecuritySystemUserUsersSecuritySystemRoleRoles.ExecuteDeleteAsync();
             await SyncUpdatedTable<SecuritySystemUserUsersSecuritySystemRoleRoleDto, SecuritySystemUserUsersSecuritySystemRoleRole>("SecuritySystemUserUsers_SecuritySystemRoleRoles", (dto) => new object[] { dto.Oid }, false);
 
         }

@@ -79,7 +79,7 @@ namespace SyncClient
                     .Where(x => x.TransferTime == null)
                     .Where(x => x.ReceivedState == null || x.ReceivedState == 1)
                     .Where(x => x.CreateStoreId == storeId || x.DeliveryStoreId == storeId)
-                    .Where(x => x.CreateContact == null || x.CreateContact.TransferTime == null)
+                    .Where(x => x.CreateContact == null || x.CreateContact.TransferTime != null)
                     .Include(x => x.OrderActions)
                     .Include(x => x.OrderDetails)
                     .ToListAsync();

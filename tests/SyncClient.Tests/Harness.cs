@@ -11,7 +11,7 @@ public sealed class Harness : IDisposable
 {
     private static readonly string Root = FindRoot();
     private static readonly string Build = Path.GetRelativePath(Path.Combine(Root, "tests", "SyncClient.Tests"), AppContext.BaseDirectory);
-    private readonly Process hq;
+    private Process? hq;
     public readonly string WorkDir = Directory.CreateTempSubdirectory("store").FullName;
     public readonly string HqData = Directory.CreateTempSubdirectory("hq").FullName;
     public readonly int Port;
@@ -27,15 +27,17 @@ public sealed class Harness : IDisposable
         settings["ConnectionStrings"]!["LocalDatabase"] = "Data Source=" + Path.Combine(WorkDir, "pos.db");
         settings["SyncWebApiEndpoint"] = $"http://127.0.0.1:{Port}/api/";
         File.WriteAllText(Path.Combine(WorkDir, "appsettings.json"), settings.ToJsonString());
-        if (startHq)
+        if (startHq) StartHq();
+    }
+
+    public void StartHq()
+    {
+        hq = Start(Path.Combine(Root, "stubs", "HqStandIn", Build, "HqStandIn.dll"), $"--urls http://127.0.0.1:{Port} --data {HqData}");
+        using var http = new HttpClient();
+        for (var i = 0; i < 100; i++)
         {
-            hq = Start(Path.Combine(Root, "stubs", "HqStandIn", Build, "HqStandIn.dll"), $"--urls http://127.0.0.1:{Port} --data {HqData}");
-            using var http = new HttpClient();
-            for (var i = 0; i < 100; i++)
-            {
-                try { http.GetStringAsync($"http://127.0.0.1:{Port}/api/Server/Time").Wait(); break; }
-                catch (AggregateException) { Thread.Sleep(100); }
-            }
+            try { http.GetStringAsync($"http://127.0.0.1:{Port}/api/Server/Time").Wait(); break; }
+            catch (AggregateException) { Thread.Sleep(100); }
         }
     }
 

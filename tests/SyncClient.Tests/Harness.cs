@@ -96,7 +96,7 @@ public sealed class Harness : IDisposable
         connection.Open();
         using var command = connection.CreateCommand();
         command.CommandText = sql;
-        return command.ExecuteScalar()?.ToString();
+        return command.ExecuteScalar() is object value and not DBNull ? value.ToString() : null;
     }
 
     // Writes an HQ table: a JSON array of rows shaped like the resource's DTO.

@@ -72,32 +72,20 @@ public sealed class Harness : IDisposable
         Exec("INSERT INTO extended_properties VALUES ('StoreId','2'),('CashRegister','1')");
     }
 
-    public void Exec(string sql)
+    private object? Query(string sql)
     {
         using var connection = new SqliteConnection($"Data Source={Path.Combine(WorkDir, "pos.db")};Pooling=False");
         connection.Open();
         using var command = connection.CreateCommand();
         command.CommandText = sql;
-        command.ExecuteNonQuery();
+        return command.ExecuteScalar();
     }
 
-    public long Count(string sql)
-    {
-        using var connection = new SqliteConnection($"Data Source={Path.Combine(WorkDir, "pos.db")};Pooling=False");
-        connection.Open();
-        using var command = connection.CreateCommand();
-        command.CommandText = sql.StartsWith("SELECT") ? sql : "SELECT count(*) FROM " + sql;
-        return Convert.ToInt64(command.ExecuteScalar());
-    }
+    public void Exec(string sql) => Query(sql);
 
-    public string? Scalar(string sql)
-    {
-        using var connection = new SqliteConnection($"Data Source={Path.Combine(WorkDir, "pos.db")};Pooling=False");
-        connection.Open();
-        using var command = connection.CreateCommand();
-        command.CommandText = sql;
-        return command.ExecuteScalar() is object value and not DBNull ? value.ToString() : null;
-    }
+    public long Count(string sql) => Convert.ToInt64(Query(sql.StartsWith("SELECT") ? sql : "SELECT count(*) FROM " + sql));
+
+    public string? Scalar(string sql) => Query(sql) is object value and not DBNull ? value.ToString() : null;
 
     // Writes an HQ table: a JSON array of rows shaped like the resource's DTO.
     public void Hq(string resource, object rows)

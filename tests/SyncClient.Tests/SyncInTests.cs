@@ -12,6 +12,7 @@ public class SyncInTests
     {
         using var harness = new Harness();
         harness.InitStore();
+        harness.Exec("INSERT INTO DeliveryDocuments (DeliveryDocumentId) VALUES ('00000000-0000-0000-0000-000000000008')");
         harness.Hq("Stores", new[] { new { StoreId = 2, CompanyId = 1 } });
         harness.Hq("Causes", new[] { new { CauseId = 1, Name = "Damaged" } });
         harness.Hq("Products", Products(3, "2026-12-01T10:00:00"));
@@ -37,7 +38,8 @@ public class SyncInTests
         Assert.Equal(1, harness.Count("FidelityCards"));
         Assert.Equal(1, harness.Count("OrderDetails WHERE OrderId IS NOT NULL"));
         Assert.Equal(1, harness.Count("OrderActions"));
-        Assert.Equal(1, harness.Count("DeliveryDocuments"));
+        Assert.Equal(1, harness.Count("DeliveryDocuments WHERE DeleteTime IS NULL"));
+        Assert.Equal(1, harness.Count("DeliveryDocuments WHERE DeliveryDocumentId = '00000000-0000-0000-0000-000000000008' AND DeleteTime IS NOT NULL"));
         Assert.Equal(1, harness.Count("DeliveryDocumentSns"));
         Assert.Equal(1, harness.Count("ItemTemplateDetails"));
         Assert.Equal(1, harness.Count("PurchaseOrderStyles"));

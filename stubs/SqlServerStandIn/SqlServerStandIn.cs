@@ -11,9 +11,15 @@ namespace Stubs;
 public class SqlServerStandIn : DbCommandInterceptor, IDbConnectionInterceptor
 {
     private static readonly Regex Batch = new(@"\s+(?=(DELETE|COMMIT)\b)", RegexOptions.IgnoreCase);
+    private bool schemaChecked;
 
     public void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData)
     {
+        if (schemaChecked)
+        {
+            return;
+        }
+        schemaChecked = true;
         using var count = connection.CreateCommand();
         count.CommandText = "SELECT count(*) FROM sqlite_master WHERE type = 'table'";
         if (Convert.ToInt32(count.ExecuteScalar()) > 0)

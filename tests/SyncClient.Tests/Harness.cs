@@ -33,6 +33,9 @@ public sealed class Harness : IDisposable
     public void StartHq()
     {
         hq = Start(Path.Combine(Root, "stubs", "HqStandIn", Build, "HqStandIn.dll"), $"--urls http://127.0.0.1:{Port} --data {HqData}");
+        // Its log is read and dropped, so a full pipe never stalls it.
+        hq.BeginOutputReadLine();
+        hq.BeginErrorReadLine();
         using var http = new HttpClient();
         for (var i = 0; i < 100; i++)
         {

@@ -38,13 +38,13 @@ namespace SyncClient
                 // details get their own pass after their templates.
                 dto.ItemTemplateDetails = null;
             }
-            DeleteItemTemplatesNotFoundInHQ(); // find the needed ItemTemplatesIds
+            await DeleteItemTemplatesNotFoundInHQ(); // find the needed ItemTemplatesIds
             await SyncIn<ItemTemplateRowTypeDto, ItemTemplateRowType>("ItemTemplateRowTypes", x => { return new[] { x.RowType }; }, false);
             await UpsertDtos<ItemTemplateDto, ItemTemplate>("ItemTemplates", x => { return new object[] { x.ItemTemplateId }; }, true, dtos);
             await UpsertDtos<ItemTemplateDetailDto, ItemTemplateDetail>("ItemTemplateDetails", x => { return new object[] { x.ItemTemplateDetailId }; }, true, itemTemplateDetails);
         }
 
-        private async void DeleteItemTemplatesNotFoundInHQ()
+        private async Task DeleteItemTemplatesNotFoundInHQ()
         {
             try
             {

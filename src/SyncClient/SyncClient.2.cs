@@ -38,7 +38,7 @@ namespace SyncClient
                 // A companyId of 0 is taken to mean none, and the parameter is left out.
                 if (companyId != 0)
                 {
-                    url += $"&companyId ={companyId}";
+                    url += $"&companyId={companyId}";
                 }
                 _logger.LogInformation("Getting " + tableName);
                 var dtos = await GetBigDtos<ProductDto, Product>(url);
@@ -53,7 +53,7 @@ namespace SyncClient
                 }
                 if (companyId != 0)
                 {
-                    url += $"&companyId ={companyId}";
+                    url += $"&companyId={companyId}";
                 }
                 _logger.LogInformation("Getting " + tableName);
                 var dtos2 = await GetBigDtos<ProductFeatureDto, ProductFeature>(url);
@@ -68,7 +68,7 @@ namespace SyncClient
                 }
                 if (companyId != 0)
                 {
-                    url += $"&companyId ={companyId}";
+                    url += $"&companyId={companyId}";
                 }
                 _logger.LogInformation("Getting " + tableName);
                 var dtos3 = await GetBigDtos<ProductSupplierDto, ProductSupplier>(url);
@@ -87,7 +87,7 @@ namespace SyncClient
                 }
                 if (companyId != 0)
                 {
-                    url += $"&companyId ={companyId}";
+                    url += $"&companyId={companyId}";
                 }
                 _logger.LogInformation("Getting " + tableName);
                 var dtos4 = await GetBigDtos<StyleDto, Style>(url);
@@ -111,7 +111,7 @@ namespace SyncClient
                 }
                 if (companyId != 0)
                 {
-                    url += $"&companyId ={companyId}";
+                    url += $"&companyId={companyId}";
                 }
 
                 _logger.LogInformation("Getting " + tableName);

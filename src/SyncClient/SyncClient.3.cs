@@ -182,19 +182,18 @@ namespace SyncClient
             // The check runs before anything local is removed, so details are kept if it throws.
             CheckDtos(Dtos!, "ProductContainers");
             //action in friendly way: first delete details and then upsert main Product Containers
-            await DeleteProductContainerDetails();
+            await DeleteProductContainerDetails(Dtos.Select(x => x.ProductContainerId).ToList());
             await UpsertDtos<ProductContainerDto, ProductContainer>("ProductContainers", dto => new object[] { dto.ProductContainerId }, false, Dtos);
         }
 
         /// <summary>
-        /// Delete all ProductContainerDetails localy. This is because currently there is no way to determine id deletions or modifications
+        /// Delete localy the ProductContainerDetails of the containers fetched from HQ. This is because currently there is no way to determine id deletions or modifications
         /// </summary>
-        private async Task DeleteProductContainerDetails()
+        private async Task DeleteProductContainerDetails(List<Guid> productContainerIds)
         {
-            // ToList loads and tracks every row so RemoveRange can mark each one; memory grows
-            // with the table. An empty table gives an empty list and the save below writes
-            // nothing.
-            var productContainerDetails = _context.Set<ProductContainerDetail>().ToList();
+            // ToList loads and tracks every such row so RemoveRange can mark each one. No fetched
+            // container gives an empty list and the save below writes nothing.
+            var productContainerDetails = _context.ProductContainers.Where(x => productContainerIds.Contains(x.ProductContainerId)).SelectMany(x => x.ProductContainerDetails).ToList();
             _context.RemoveRange(productContainerDetails);
             await _context.SaveChangesAsync();  // Confirmar el cambio en la base de datos
 

@@ -46,7 +46,7 @@ public partial class SyncClient
 
         var handler = new HttpClientHandler()
         {
-            ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+            ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
         };
 
         var baseAdress = _configuration["SyncWebApiEndpoint"];
@@ -190,8 +190,10 @@ public partial class SyncClient
             }
             else if (IsTableUpdated(tableName.ToLower()))
             {
-                await SyncIn<TDto, TEntity>(tableName, keySelector, useIdentityInsert);
-                await MarkTableAsUpdated(tableName.ToLower());
+                if (await SyncIn<TDto, TEntity>(tableName, keySelector, useIdentityInsert))
+                {
+                    await MarkTableAsUpdated(tableName.ToLower());
+                }
             }
         }
         catch (Exception ex)
@@ -242,7 +244,7 @@ public partial class SyncClient
         _logger.LogDebug("Retrieved {Count} DTOs for {Url}", dtos.Count, tableName);
     }
 
-    public async Task SyncIn<TDto, TEntity>(string tableName, Func<TDto, object[]>? keySelector, bool useIdentityInsert = false) where TEntity : class
+    public async Task<bool> SyncIn<TDto, TEntity>(string tableName, Func<TDto, object[]>? keySelector, bool useIdentityInsert = false) where TEntity : class
     {
         try
         {
@@ -261,6 +263,7 @@ public partial class SyncClient
             CheckDtos(dtos, tableName);
 
             await UpsertDtos<TDto, TEntity>(tableName, keySelector, useIdentityInsert, dtos);
+            return true;
         }
         catch (Exception ex)
         {
@@ -268,6 +271,7 @@ public partial class SyncClient
             _context.ChangeTracker.Clear();
 
             _logger.LogError(ex, "Error downloading " + tableName);
+            return false;
         }
     }
 

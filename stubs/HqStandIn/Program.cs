@@ -2,6 +2,7 @@
 // Start: dotnet HqStandIn.dll --urls http://127.0.0.1:5080 --data FOLDER
 // HQ's tables are JSON files in FOLDER, one per resource path under /api/ (Products.json,
 // Movements/ExternalMovements.json, ...), each an array of objects shaped like the resource's DTO.
+// A companyId parameter keeps the rows of that CompanyId and those with none.
 // POST adds the body to the resource's file, so what a store sent can be read back.
 using System.Globalization;
 using System.Text.Json.Nodes;
@@ -51,6 +52,10 @@ app.MapGet("/api/{**resource}", (string resource, HttpRequest request) =>
     {
         var after = DateTime.Parse(since, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
         rows = rows.Where(row => (TimeOf(row, "ModifyTime") ?? TimeOf(row, "LastUpdateTime") ?? DateTime.MaxValue) > after);
+    }
+    if (request.Query["companyId"].FirstOrDefault() is string companyId)
+    {
+        rows = rows.Where(row => row?["CompanyId"] is not JsonNode company || company.ToString() == companyId);
     }
     if (int.TryParse(request.Query["skip"], out var skip))
     {

@@ -13,9 +13,11 @@ public class SyncInTests
         using var harness = new Harness();
         harness.InitStore();
         harness.Exec("INSERT INTO DeliveryDocuments (DeliveryDocumentId) VALUES ('00000000-0000-0000-0000-000000000008')");
+        harness.Exec("INSERT INTO ProductContainers (ProductContainerId, ModifyTime) VALUES ('00000000-0000-0000-0000-000000000012', '2026-01-01 00:00:00'); INSERT INTO ProductContainerDetails VALUES (1, '00000000-0000-0000-0000-000000000012')");
         harness.Hq("Stores", new[] { new { StoreId = 2, CompanyId = 1 } });
         harness.Hq("Causes", new[] { new { CauseId = 1, Name = "Damaged" } });
-        harness.Hq("Products", Products(3, "2026-12-01T10:00:00"));
+        harness.Hq("Products", Products(3, "2026-12-01T10:00:00").Append(new { ProductId = "OTHER", ModifyTime = "2026-12-01T10:00:00", CompanyId = 7 }));
+        harness.Hq("ProductContainers", new[] { new { ProductContainerId = G(13), ModifyTime = "2026-12-01T10:00:00" } });
         harness.Hq("ProductImages", new[] { new { ProductImageId = 1, ModifyTime = "2026-12-01T10:00:00", ProductId = "P00001", ProductImageIcon = new byte[] { 1, 2, 3 } } });
         harness.Hq("Contacts", new[] { new { ContactId = G(1), ModifyTime = "2026-12-01T10:00:00", TransferTime = "2026-12-01T10:00:00", FidelityCardId = G(2), FidelityCard = new { FidelityCardId = G(2) } } });
         harness.Hq("Orders", new[] { new { OrderId = G(3), ModifyTime = "2026-12-01T10:00:00", OrderDetails = new[] { new { OrderDetailId = G(4), OrderId = G(3) } }, OrderActions = new[] { new { OrderActionId = G(5), OrderId = G(3) } } } });
@@ -43,6 +45,7 @@ public class SyncInTests
         Assert.Equal(1, harness.Count("DeliveryDocumentSns"));
         Assert.Equal(1, harness.Count("ItemTemplateDetails"));
         Assert.Equal(1, harness.Count("PurchaseOrderStyles"));
+        Assert.Equal(1, harness.Count("ProductContainerDetails"));
 
         harness.Hq("Products", Products(4, "2026-12-02T10:00:00"));
         log = harness.Run("SyncInPos");
@@ -142,6 +145,7 @@ public class SyncInTests
         var log = harness.Run("SyncInPos");
 
         Assert.Contains("Error downloading Causes", log);
+        Assert.Equal(0, harness.Count("TableUpdates WHERE TableName = 'causes'"));
         Assert.Equal(1, harness.Count("Vats"));
         Assert.Contains("Sync Ended.", log);
     }

@@ -56,19 +56,19 @@ namespace SyncClient
 
                     foreach (var dto in dtos)
                     {
-                        Entities.Entities.StoreSetup entity = null;
+                        StoreSetup entity = null;
 
                         // A setting is identified by store, parameter name, attribute and cash
                         // register together. The same name can exist once per attribute and
                         // register.
-                        entity = await _context.Set<Entities.Entities.StoreSetup>().FirstOrDefaultAsync(x => x.StoreId == dto.StoreId && x.ParameterName == dto.ParameterName && x.ParameterAttribute == dto.ParameterAttribute && x.CashRegister == dto.CashRegister);
+                        entity = await _context.Set<StoreSetup>().FirstOrDefaultAsync(x => x.StoreId == dto.StoreId && x.ParameterName == dto.ParameterName && x.ParameterAttribute == dto.ParameterAttribute && x.CashRegister == dto.CashRegister);
 
 
                         var isNew = false;
 
                         if (entity is null)
                         {
-                            entity = new Entities.Entities.StoreSetup();
+                            entity = new StoreSetup();
                             isNew = true;
                         }
 
@@ -76,7 +76,7 @@ namespace SyncClient
 
                         if (isNew)
                         {
-                            _context.Set<Entities.Entities.StoreSetup>().Add(entity);
+                            _context.Set<StoreSetup>().Add(entity);
                         }
 
 
@@ -86,8 +86,8 @@ namespace SyncClient
                     // Modified entries into Unchanged.
                     int addedCount = 0, updatedCount = 0;
 
-                    addedCount = _context.ChangeTracker.Entries<Entities.Entities.StoreSetup>().Count(e => e.State == EntityState.Added);
-                    updatedCount = _context.ChangeTracker.Entries<Entities.Entities.StoreSetup>().Count(e => e.State == EntityState.Modified);
+                    addedCount = _context.ChangeTracker.Entries<StoreSetup>().Count(e => e.State == EntityState.Added);
+                    updatedCount = _context.ChangeTracker.Entries<StoreSetup>().Count(e => e.State == EntityState.Modified);
 
 
                     // SET IDENTITY_INSERT lasts only for the session. Opening the connection here
@@ -145,11 +145,11 @@ namespace SyncClient
                 {
                     DeletePromotionsNotPresentInHQ(promotionIds);
                 }
-                await SyncInBigLastUpdateTime<PromotionDto, Entities.Entities.Promotion>("Promotions", dto => new object[] { dto.PromotionId }, false);
+                await SyncInBigLastUpdateTime<PromotionDto, Promotion>("Promotions", dto => new object[] { dto.PromotionId }, false);
 
                 // Read after the incremental sync so the list includes promotions just added. The
                 // ids then scope the excluded-detail reload.
-                List<Entities.Entities.Promotion> promotionsList = _context.Promotions.ToList();
+                List<Promotion> promotionsList = _context.Promotions.ToList();
 
                 var promotionsIds = promotionsList.Select(p => p.PromotionId).ToList();
 
@@ -176,7 +176,7 @@ namespace SyncClient
         /// For each local promotion this wipes its stores and details, then reloads the details
         /// from head office. That is one request and one save per promotion.
         /// </summary>
-        private async Task SyncInPromotionDetails(List<Entities.Entities.Promotion> promotionsList)
+        private async Task SyncInPromotionDetails(List<Promotion> promotionsList)
         {
             foreach (var promotion in promotionsList)
             {
@@ -193,7 +193,7 @@ namespace SyncClient
                 var promotionDetailsDto = await client.GetFromJsonAsync<List<PromotionDetailDto>>($"PromotionDetails\\{promotion.PromotionId}\\" +
                     $"?storeId={storeId}&cashregisterId={cashRegister}");
 
-                await UpsertDtos<PromotionDetailDto, Entities.Entities.PromotionDetail>("PromotionDetails", dto => new object[] { dto.PromotionDetailId }, true, promotionDetailsDto);
+                await UpsertDtos<PromotionDetailDto, PromotionDetail>("PromotionDetails", dto => new object[] { dto.PromotionDetailId }, true, promotionDetailsDto);
 
             }
         }
@@ -222,7 +222,7 @@ namespace SyncClient
                 {
                     // Only exclusions for promotions that exist locally are stored. Exclusions for
                     // other promotions are dropped.
-                    await UpsertDtos<PromotionDetailsExcludedDto, Entities.Entities.PromotionDetailsExcluded>("PromotionDetailsExcluded", 
+                    await UpsertDtos<PromotionDetailsExcludedDto, PromotionDetailsExcluded>("PromotionDetailsExcluded", 
                         dto => new object[] { dto.PromotionDetailExcludedId }, true, 
                         promotionDetailsExcDto.Where(dE=> promotionsIds.Contains(dE.PromotionId)).ToList());  
                 }
@@ -264,7 +264,7 @@ namespace SyncClient
         {
             try
             {
-                await SyncInBigModifyTime<ProductImageDto, Entities.Entities.ProductImage>("ProductImages", dto => new object[] { dto.ProductImageId }, true);
+                await SyncInBigModifyTime<ProductImageDto, ProductImage>("ProductImages", dto => new object[] { dto.ProductImageId }, true);
 
                 // Runs after the image sync so products pick up icons from images that were just
                 // downloaded.
@@ -318,7 +318,7 @@ namespace SyncClient
         {
             try
             {
-                await SyncIn<TranslationDto, Entities.Entities.Translation>("Translations", dto => new object[] { dto.TranslationId }, true);
+                await SyncIn<TranslationDto, Translation>("Translations", dto => new object[] { dto.TranslationId }, true);
 
                 var translationsIn = _context.Translations.ToList();
 
@@ -338,7 +338,7 @@ namespace SyncClient
         /// A key that cannot be parsed throws, and the caller's catch then skips the remaining
         /// translations. Unknown categories and missing rows are ignored.
         /// </summary>
-        public void UpdateObjectName(Entities.Entities.Translation translation)
+        public void UpdateObjectName(Translation translation)
         {
             switch (translation.Category)
             {
@@ -475,7 +475,7 @@ namespace SyncClient
                         productSubfamily.Name = translation.Name;
                     break;
                 case "Products":
-                    var product = _context.Find<Entities.Entities.Product>(translation.Key);
+                    var product = _context.Find<Product>(translation.Key);
                     if (product != null)
                         product.Name = translation.Name;
                     break;

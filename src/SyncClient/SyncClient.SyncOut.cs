@@ -181,7 +181,7 @@ namespace SyncClient
                 try
                 {
                     var dto = _mapper.Map<InventoryDto>(entity);
-                    var json = System.Text.Json.JsonSerializer.Serialize(dto, _jsonOptions);
+                    var json = JsonSerializer.Serialize(dto, _jsonOptions);
 
                     _logger.LogDebug(json);
 
@@ -227,7 +227,7 @@ namespace SyncClient
                 try
                 {
                     var dto = _mapper.Map<MoneyMovementDto>(entity);
-                    var json = System.Text.Json.JsonSerializer.Serialize(dto, _jsonOptions);
+                    var json = JsonSerializer.Serialize(dto, _jsonOptions);
 
                     _logger.LogDebug(json);
 
@@ -269,7 +269,7 @@ namespace SyncClient
                 try
                 {
                     var dto = _mapper.Map<ContactDto>(entity);
-                    var json = System.Text.Json.JsonSerializer.Serialize(dto, _jsonOptions);
+                    var json = JsonSerializer.Serialize(dto, _jsonOptions);
                     _logger.LogDebug(json);
 
                     var response = await client.PostAsJsonAsync($"Contacts?storeId={storeId}", dto, _jsonOptions);
@@ -309,7 +309,7 @@ namespace SyncClient
                 try
                 {
                     var dto = _mapper.Map<ProductContainerDto>(entity);
-                    var json = System.Text.Json.JsonSerializer.Serialize(dto, _jsonOptions);
+                    var json = JsonSerializer.Serialize(dto, _jsonOptions);
 
                     _logger.LogDebug(json);
 
@@ -359,7 +359,7 @@ namespace SyncClient
                 try
                 {
                     var dto = _mapper.Map<StoreDayCloseDto>(entity);
-                    var json = System.Text.Json.JsonSerializer.Serialize(dto, _jsonOptions);
+                    var json = JsonSerializer.Serialize(dto, _jsonOptions);
 
                     _logger.LogDebug(json);
 

@@ -42,7 +42,7 @@ namespace SyncClient
                 {
                     var receiptDto = _mapper.Map<ReceiptDto>(receipt);
 
-                    var json = System.Text.Json.JsonSerializer.Serialize(receiptDto, _jsonOptions);
+                    var json = JsonSerializer.Serialize(receiptDto, _jsonOptions);
 
                     _logger.LogDebug(json);
 
@@ -92,7 +92,7 @@ namespace SyncClient
                 {
                     var dto = _mapper.Map<SessionDto>(entity);
 
-                    var json = System.Text.Json.JsonSerializer.Serialize(dto, _jsonOptions);
+                    var json = JsonSerializer.Serialize(dto, _jsonOptions);
 
                     _logger.LogDebug(json);
 
@@ -129,9 +129,9 @@ namespace SyncClient
                 {
                     // This maps the entity to its own entity type rather than to a DTO, so the
                     // posted body has the shape of the entity.
-                    var dto = _mapper.Map<Entities.Entities.TransactionsSignature>(entity);
+                    var dto = _mapper.Map<TransactionsSignature>(entity);
 
-                    var json = System.Text.Json.JsonSerializer.Serialize(dto, _jsonOptions);
+                    var json = JsonSerializer.Serialize(dto, _jsonOptions);
 
                     _logger.LogDebug(json);
 

@@ -75,7 +75,7 @@ namespace SyncClient
             await SyncUpdatedTable<OriginCountryDto, OriginCountry>("OriginCountries", dto => new object[] { dto.OriginCountryId }, true);
             await SyncStoreSetup();
             await SyncUpdatedTable<CustomsCodeDto, CustomsCode>("CustomsCodes", dto => new object[] { dto.CustomsCodeId }, false);
-            // User-store links come after users (55) and stores (47).
+            // User-store links come after users and stores.
             await SyncSecuritySystemUserUsers_Store();
             await SyncUpdatedTable<AccountantKeysCategoryDto, AccountantKeysCategory>("AccountantKeysCategories", dto => new object[] { dto.AccountantKeyCategoryId }, true);
             await SyncUpdatedTable<AccountantKeyDto, AccountantKey>("AccountantKeys", dto => new object[] { dto.AccountantKeyId }, true);
@@ -140,11 +140,11 @@ namespace SyncClient
             await SyncInPurchaseOrders();
             await SyncInTranslations();
             await SyncInStoreOrders();            
-            // This table uses the LastUpdateTime variant. The tables at 110, 118 and 130 use the
-            // ModifyTime variant.
+            // This table uses the LastUpdateTime variant. ClinicalStatus, ReorderPoints and
+            // StoreVisitors use the ModifyTime variant.
             await SyncInBigLastUpdateTime<ContactClusterDetailDto, ContactClusterDetail>("ContactClusterDetails", dto => new object[] { dto.ContactClusterDetailId }, true);
             await SyncInItemTemplates();
-            // Product containers come after ProductContainerTypes (51) and products (111).
+            // Product containers come after ProductContainerTypes and products.
             await SyncInProductContainers();
             await SyncInBigModifyTime<StoreVisitorDto, StoreVisitor>("StoreVisitors", dto => new object[] { dto.StoreVisitorId }, true);
             await SyncInExternalMovements(); 

@@ -222,7 +222,7 @@ namespace SyncClient
         {
             try
             {
-                // 1 Determine the “lastUpdateTime” from IntegrationTimestamps
+                // Determine the “lastUpdateTime” from IntegrationTimestamps
                 var lastIntegrationTimestamp = await _context.IntegrationTimestamps
                     .FirstOrDefaultAsync(x => x.Partner == "IPOS" && x.EntityName == "EntranceGoods");
 
@@ -235,7 +235,7 @@ namespace SyncClient
                 // Base URL
                 string url = "DeliveryDocuments?lastUpdateTime=" + Uri.EscapeDataString(lastUpdateTime.ToString("o"));
 
-                // 2 Create local lists for incremental batch insertion.
+                // Create local lists for incremental batch insertion.
                 var deliveryDocumentDtos = new List<DeliveryDocumentDto>();
 
                 int skipCount = 0;
@@ -251,7 +251,7 @@ namespace SyncClient
                 {
                     var dtos = new List<DeliveryDocumentDto>();
 
-                    // 3 Call the API using try-catch to skip 404 errors
+                    // Call the API using try-catch to skip 404 errors
                     try
                     {
                         dtos = await client.GetFromJsonAsync<List<DeliveryDocumentDto>>(url);
@@ -285,7 +285,7 @@ namespace SyncClient
                     skipCount = skipCount + top;
                 }
 
-                // 4 For each DTO, check the DeleteTime logic only now
+                // For each DTO, check the DeleteTime logic only now
                 foreach (var deliveryDocumentDto in deliveryDocumentDtos)
                 {
                     // If it's deleted => Execute an immediate SQL command to void the doc
@@ -334,7 +334,7 @@ namespace SyncClient
                     .Entries<DeliveryDocument>()
                     .Count(e => e.State == EntityState.Modified);
 
-                // 5 Save all changes at once
+                // Save all changes at once
                 await _context.SaveChangesAsync();
 
                 _logger.LogInformation(

@@ -243,11 +243,9 @@ namespace SyncClient
 
             while (true)
             {
-                List<TDto> dtoList = new List<TDto>();
-
                 try
                 {
-                    dtoList = await client.GetFromJsonAsync<List<TDto>>(url);
+                    var dtoList = await client.GetFromJsonAsync<List<TDto>>(url);
                     dtos.AddRange(dtoList);
 
                     if (dtoList.Count < top)

@@ -56,12 +56,10 @@ namespace SyncClient
 
                     foreach (var dto in dtos)
                     {
-                        StoreSetup entity = null;
-
                         // A setting is identified by store, parameter name, attribute and cash
                         // register together. The same name can exist once per attribute and
                         // register.
-                        entity = await _context.Set<StoreSetup>().FirstOrDefaultAsync(x => x.StoreId == dto.StoreId && x.ParameterName == dto.ParameterName && x.ParameterAttribute == dto.ParameterAttribute && x.CashRegister == dto.CashRegister);
+                        var entity = await _context.Set<StoreSetup>().FirstOrDefaultAsync(x => x.StoreId == dto.StoreId && x.ParameterName == dto.ParameterName && x.ParameterAttribute == dto.ParameterAttribute && x.CashRegister == dto.CashRegister);
 
 
                         var isNew = false;
@@ -84,10 +82,8 @@ namespace SyncClient
 
                     // The counts must be taken before saving, because SaveChanges turns Added and
                     // Modified entries into Unchanged.
-                    int addedCount = 0, updatedCount = 0;
-
-                    addedCount = _context.ChangeTracker.Entries<StoreSetup>().Count(e => e.State == EntityState.Added);
-                    updatedCount = _context.ChangeTracker.Entries<StoreSetup>().Count(e => e.State == EntityState.Modified);
+                    int addedCount = _context.ChangeTracker.Entries<StoreSetup>().Count(e => e.State == EntityState.Added);
+                    int updatedCount = _context.ChangeTracker.Entries<StoreSetup>().Count(e => e.State == EntityState.Modified);
 
 
                     // SET IDENTITY_INSERT lasts only for the session. Opening the connection here

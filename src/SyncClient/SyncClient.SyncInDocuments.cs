@@ -23,7 +23,7 @@ namespace SyncClient
             // The watermark is the newest local ModifyTime. It falls back to 1900-01-01 when the
             // table is empty or has no times, so the first run fetches everything. The round-trip
             // "o" format contains ':', so it is escaped.
-            DateTime lastUpdateTime = _context.ItemTemplates.Max(x => x.ModifyTime) ?? new DateTime(1900, 1, 1); ;
+            DateTime lastUpdateTime = _context.ItemTemplates.Max(x => x.ModifyTime) ?? new DateTime(1900, 1, 1);
             url = string.Concat(url, "?", "lastUpdateTime=", Uri.EscapeDataString(lastUpdateTime.ToString("o")));
 
             List<ItemTemplateDto> dtos = await GetBigDtos<ItemTemplateDto, ItemTemplate>(url);
@@ -249,12 +249,10 @@ namespace SyncClient
                 // an empty page or a 404.
                 while (true)
                 {
-                    var dtos = new List<DeliveryDocumentDto>();
-
                     // Call the API using try-catch to skip 404 errors
                     try
                     {
-                        dtos = await client.GetFromJsonAsync<List<DeliveryDocumentDto>>(url);
+                        var dtos = await client.GetFromJsonAsync<List<DeliveryDocumentDto>>(url);
 
                         // Accumulate all returned records
                         deliveryDocumentDtos.AddRange(dtos);

@@ -145,8 +145,7 @@ public partial class SyncClient
         try
         {
             _logger.LogInformation("Getting PromotionStores");
-            var dtos = new List<PromotionStoreDto>();
-            dtos = await client.GetFromJsonAsync<List<PromotionStoreDto>>($"{"PromotionStores"}?storeId={storeId}&cashregisterId={cashRegister}");
+            var dtos = await client.GetFromJsonAsync<List<PromotionStoreDto>>($"PromotionStores?storeId={storeId}&cashregisterId={cashRegister}");
             CheckDtos(dtos, "PromotionStores");
 
             foreach (var dto in dtos)
@@ -250,7 +249,7 @@ public partial class SyncClient
         {
             _logger.LogInformation("Getting " + tableName);
 
-            List<TDto> dtos = new List<TDto>();
+            List<TDto> dtos;
             if (tableName == "Causes")
             {
                 dtos = await client.GetFromJsonAsync<List<TDto>>($"{tableName}?storeCountryLanguageId=ITA");

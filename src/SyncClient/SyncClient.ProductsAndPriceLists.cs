@@ -56,9 +56,9 @@ namespace SyncClient
                     url += $"&companyId={companyId}";
                 }
                 _logger.LogInformation("Getting " + tableName);
-                var dtos2 = await GetBigDtos<ProductFeatureDto, ProductFeature>(url);
-                CheckDtos(dtos2, tableName);
-                await UpsertDtos<ProductFeatureDto, ProductFeature>(tableName, dto => [dto.ProductFeatureId], true, dtos2);
+                var productFeatureDtos = await GetBigDtos<ProductFeatureDto, ProductFeature>(url);
+                CheckDtos(productFeatureDtos, tableName);
+                await UpsertDtos<ProductFeatureDto, ProductFeature>(tableName, dto => [dto.ProductFeatureId], true, productFeatureDtos);
 
                 tableName = "ProductSuppliers";
                 url = $"{tableName}?lastUpdateTime={lastUpdateTimeUri}";
@@ -71,9 +71,9 @@ namespace SyncClient
                     url += $"&companyId={companyId}";
                 }
                 _logger.LogInformation("Getting " + tableName);
-                var dtos3 = await GetBigDtos<ProductSupplierDto, ProductSupplier>(url);
-                CheckDtos(dtos3, tableName);
-                await UpsertDtos<ProductSupplierDto, ProductSupplier>(tableName, dto => [dto.ProductSupplierId], true, dtos3);
+                var productSupplierDtos = await GetBigDtos<ProductSupplierDto, ProductSupplier>(url);
+                CheckDtos(productSupplierDtos, tableName);
+                await UpsertDtos<ProductSupplierDto, ProductSupplier>(tableName, dto => [dto.ProductSupplierId], true, productSupplierDtos);
 
                 tableName = "Styles";
                 lastUpdateTime = _context.Styles
@@ -90,9 +90,9 @@ namespace SyncClient
                     url += $"&companyId={companyId}";
                 }
                 _logger.LogInformation("Getting " + tableName);
-                var dtos4 = await GetBigDtos<StyleDto, Style>(url);
-                CheckDtos(dtos4, tableName);
-                await UpsertDtos<StyleDto, Style>(tableName, dto => [dto.StyleId], true, dtos4);
+                var styleDtos = await GetBigDtos<StyleDto, Style>(url);
+                CheckDtos(styleDtos, tableName);
+                await UpsertDtos<StyleDto, Style>(tableName, dto => [dto.StyleId], true, styleDtos);
 
 
                 tableName = "StyleBarcodes";
@@ -115,9 +115,9 @@ namespace SyncClient
                 }
 
                 _logger.LogInformation("Getting " + tableName);
-                var dtos5 = await GetBigDtos<StyleBarcodeDto, StyleBarcode>(url);
-                CheckDtos(dtos5, tableName);
-                await UpsertDtos<StyleBarcodeDto, StyleBarcode>(tableName, dto => [dto.Barcode], false, dtos5);
+                var styleBarcodeDtos = await GetBigDtos<StyleBarcodeDto, StyleBarcode>(url);
+                CheckDtos(styleBarcodeDtos, tableName);
+                await UpsertDtos<StyleBarcodeDto, StyleBarcode>(tableName, dto => [dto.Barcode], false, styleBarcodeDtos);
 
 
             }
@@ -141,7 +141,7 @@ namespace SyncClient
 
                 // Sync B2b pricelists automatically to dbo.B2bPriceListDetails
 
-                await SyncInB2BPriceListsDto();
+                await SyncInB2BPriceListDetails();
 
                 _logger.LogInformation("Finished executing procedure PosSyncInPriceLists");
             }
@@ -155,7 +155,7 @@ namespace SyncClient
             }
         }
 
-        private async Task SyncInB2BPriceListsDto()
+        private async Task SyncInB2BPriceListDetails()
         {
             var dtos = await client.GetFromJsonAsync<List<B2bpriceListDetailDto>>("B2BPriceListDetails");
             // This stays a query, not a list. Only details whose price list already exists locally

@@ -154,7 +154,7 @@ namespace SyncClient
 
         private async Task SyncInExternalMovements()
         {
-            string ctrl = "Movements\\ExternalMovements";
+            string url = "Movements\\ExternalMovements";
             // Max over an empty table gives null here, because ModifyTime is read as DateTime?.
             // The fallback below then asks for everything since 1900.
             DateTime? lastUpdateTime = _context.Movements.Max(x => x.ModifyTime);
@@ -163,27 +163,27 @@ namespace SyncClient
             // colons. For example, 1900-01-01 becomes "1900-01-01T00:00:00.0000000" and is sent as
             // "1900-01-01T00%3A00%3A00.0000000". A time with Unspecified kind is sent with no
             // offset.
-            ctrl = ctrl + "?lastUpdateTime=" + Uri.EscapeDataString(lastUpdateTimeDefaultIfNull.ToString("o"));
-            var Dtos = await GetBigDtos<MovementDto, Movement>(ctrl);
+            url = url + "?lastUpdateTime=" + Uri.EscapeDataString(lastUpdateTimeDefaultIfNull.ToString("o"));
+            var dtos = await GetBigDtos<MovementDto, Movement>(url);
             // Movements are upserted by MovementId alone, so a row sent again replaces the local
             // row with the same id.
-            await UpsertDtos<MovementDto, Movement>("Movements", dto => new object[] { dto.MovementId }, false, Dtos);
+            await UpsertDtos<MovementDto, Movement>("Movements", dto => new object[] { dto.MovementId }, false, dtos);
         }
 
         private async Task SyncInProductContainers()
         {
-            string ctrl = "ProductContainers";
+            string url = "ProductContainers";
             // The watermark is the newest ModifyTime in the local ProductContainers table. Rows
             // changed locally with a later time move it forward as well.
             DateTime? lastUpdateTime = _context.ProductContainers.Max(x => x.ModifyTime); 
             var lastUpdateTimeDefaultIfNull = lastUpdateTime ?? new DateTime(1900, 01, 01);
-            ctrl = ctrl + "?lastUpdateTime=" + Uri.EscapeDataString(lastUpdateTimeDefaultIfNull.ToString("o"));
-            var Dtos = await GetBigDtos<ProductContainerDto, ProductContainer>(ctrl);
+            url = url + "?lastUpdateTime=" + Uri.EscapeDataString(lastUpdateTimeDefaultIfNull.ToString("o"));
+            var dtos = await GetBigDtos<ProductContainerDto, ProductContainer>(url);
             // The check runs before anything local is removed, so details are kept if it throws.
-            CheckDtos(Dtos!, "ProductContainers");
+            CheckDtos(dtos!, "ProductContainers");
             //action in friendly way: first delete details and then upsert main Product Containers
-            await DeleteProductContainerDetails(Dtos.Select(x => x.ProductContainerId).ToList());
-            await UpsertDtos<ProductContainerDto, ProductContainer>("ProductContainers", dto => new object[] { dto.ProductContainerId }, false, Dtos);
+            await DeleteProductContainerDetails(dtos.Select(x => x.ProductContainerId).ToList());
+            await UpsertDtos<ProductContainerDto, ProductContainer>("ProductContainers", dto => new object[] { dto.ProductContainerId }, false, dtos);
         }
 
         /// <summary>

@@ -135,18 +135,18 @@ namespace SyncClient
                 // Addresses are fetched only when the table is flagged as updated.
                 if (IsTableUpdated("AlternativeAddresses".ToLower()))
                 {
-                    List<Guid> contactId = await _context.Set<Contact>().Select(x => x.ContactId).ToListAsync();
+                    List<Guid> contactIds = await _context.Set<Contact>().Select(x => x.ContactId).ToListAsync();
                     _logger.LogInformation($"Getting AlternativeAddresses");
-                    List<AlternativeAddressDto> alternativeAdressDtos = new List<AlternativeAddressDto>();
-                    foreach (var id in contactId)
+                    List<AlternativeAddressDto> alternativeAddressDtos = new List<AlternativeAddressDto>();
+                    foreach (var id in contactIds)
                     {
                         // One request is sent per local contact, so N contacts mean N calls.
-                        var alternativeAdresses = await client.GetFromJsonAsync<List<AlternativeAddressDto>>($"AlternativeAddresses?storeId={storeId}&cashregisterId={cashRegister}&contactId={id}");
-                        alternativeAdressDtos.AddRange(alternativeAdresses);
+                        var alternativeAddresses = await client.GetFromJsonAsync<List<AlternativeAddressDto>>($"AlternativeAddresses?storeId={storeId}&cashregisterId={cashRegister}&contactId={id}");
+                        alternativeAddressDtos.AddRange(alternativeAddresses);
 
                     }
-                    CheckDtos(alternativeAdressDtos, "AlternativeAdresses");
-                    await UpsertDtos<AlternativeAddressDto, AlternativeAddress>("AlternativeAddresses", x => new object[] { x.AlternativeAddressId }, true, alternativeAdressDtos);
+                    CheckDtos(alternativeAddressDtos, "AlternativeAdresses");
+                    await UpsertDtos<AlternativeAddressDto, AlternativeAddress>("AlternativeAddresses", x => new object[] { x.AlternativeAddressId }, true, alternativeAddressDtos);
                     // The table is marked last, so any exception above skips the marking.
                     await MarkTableAsUpdated("AlternativeAddresses".ToLower());
                 }

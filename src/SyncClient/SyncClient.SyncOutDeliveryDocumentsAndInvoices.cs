@@ -64,13 +64,13 @@ namespace SyncClient
                             // links eligible for the next run.
                             foreach (var detail in deliveryDocument.DeliveryDocumentDetails)
                             {
-                                foreach (var entranceGood in detail.MovementDeliveryDocumentDetails)
+                                foreach (var movement in detail.MovementDeliveryDocumentDetails)
                                 {
-                                    entranceGood.TransferredTime = DateTime.Now;
+                                    movement.TransferredTime = DateTime.Now;
                                 }
-                                foreach (var entranceGood in detail.MovementEntranceGoodsDeliveryDetails)
+                                foreach (var movement in detail.MovementEntranceGoodsDeliveryDetails)
                                 {
-                                    entranceGood.TransferredTime = DateTime.Now;
+                                    movement.TransferredTime = DateTime.Now;
                                 }
                             }
 
@@ -119,15 +119,15 @@ namespace SyncClient
             {
                 try
                 {
-                    var invoiceClone = _mapper.Map<InvoiceDto>(item);
-                    var json = JsonSerializer.Serialize(invoiceClone, _jsonOptions);
+                    var invoiceDto = _mapper.Map<InvoiceDto>(item);
+                    var json = JsonSerializer.Serialize(invoiceDto, _jsonOptions);
                     _logger.LogDebug(json);
 
 
-                    var response = await client.PostAsJsonAsync("Invoices", invoiceClone, _jsonOptions);
+                    var response = await client.PostAsJsonAsync("Invoices", invoiceDto, _jsonOptions);
                     if (response.IsSuccessStatusCode)
                     {
-                        _logger.LogInformation($"Invoice with id:{invoiceClone.InvoiceId} with {invoiceClone.InvoiceDetails.Count} invoice details synced successfully.");
+                        _logger.LogInformation($"Invoice with id:{invoiceDto.InvoiceId} with {invoiceDto.InvoiceDetails.Count} invoice details synced successfully.");
                         // Set only on a success status; the value lives in the tracked entity
                         // until the save after the loop.
                         item.TransferTime = DateTime.Now;

@@ -49,19 +49,19 @@ public partial class SyncClient
             ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
         };
 
-        var baseAdress = _configuration["SyncWebApiEndpoint"];
-        if (baseAdress is null)
+        var baseAddress = _configuration["SyncWebApiEndpoint"];
+        if (baseAddress is null)
         {
             throw new Exception("SyncWebApiEndpoint not configured in appsettings.json");
         }
 
         client = new HttpClient(handler)
         {
-            BaseAddress = new Uri(baseAdress),
+            BaseAddress = new Uri(baseAddress),
             Timeout = TimeSpan.FromHours(1)
          };
 
-        _logger.LogDebug("Using Server Endpoint " + baseAdress);
+        _logger.LogDebug("Using Server Endpoint " + baseAddress);
 
         GetStoreAndCashRegister();
 
@@ -347,7 +347,7 @@ public partial class SyncClient
     /// <returns></returns>
     public int? GetDistributionStoreClusterId(int? storeId)
     {
-        var cachedItem = (from sc in _context.StoreClusters
+        var clusterRow = (from sc in _context.StoreClusters
                           join sdc in _context.StoreClusterDetails on sc.StoreClusterId equals sdc.StoreClusterId
                           select new { sc, sdc })
                           .Join(_context.ClusterCategories, x => x.sc.ClusterCategoryId, cc => cc.ClusterCategoryId, (x, cc) => new
@@ -357,7 +357,7 @@ public partial class SyncClient
                               cc
                           }).Where(x => x.cc.Code == "DST" && x.sdc.StoreId == storeId).FirstOrDefault();
 
-        return cachedItem?.sc.StoreClusterId;
+        return clusterRow?.sc.StoreClusterId;
     }
 
     /// <summary>
@@ -445,10 +445,10 @@ public partial class SyncClient
             tableName = "StoreLayouts";
 
             _logger.LogInformation("Getting " + tableName);
-            List<StoreLayoutDto> dtos2 = await GetBigDtos<StoreLayoutDto, StoreLayout>(tableName + "?lastUpdateTime=" + lastUpdateTimeUri);
-            CheckDtos<StoreLayoutDto>(dtos2, tableName);
+            List<StoreLayoutDto> storeLayoutDtos = await GetBigDtos<StoreLayoutDto, StoreLayout>(tableName + "?lastUpdateTime=" + lastUpdateTimeUri);
+            CheckDtos<StoreLayoutDto>(storeLayoutDtos, tableName);
 
-            await UpsertDtos<StoreLayoutDto, StoreLayout>(tableName, (dto) => new object[] { dto.StoreLayoutId! }, true, dtos2);
+            await UpsertDtos<StoreLayoutDto, StoreLayout>(tableName, (dto) => new object[] { dto.StoreLayoutId! }, true, storeLayoutDtos);
         }
         catch (Exception ex)
         {
